@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace DrataZa
+{
+    public partial class App : Application
+    {
+    }
+}
