@@ -39,11 +39,12 @@ namespace DrataZa
         public MainWindow()
         {
             InitializeComponent();
-            // Stored first so the static PageHandler holds this window for the rest of the run.
-            PageHandler.mainREF = this;
-            // Runs before the version text and the install directories below are read from
-            // ConfigFileVariables.
+            // Runs before PageHandler's first use below creates the pages, which read
+            // ConfigFileVariables, and before the version text and the install directories.
             ConfigManager.InitializeConfig();
+            // Stored first among PageHandler's uses so the static PageHandler holds this window
+            // for the rest of the run.
+            PageHandler.mainREF = this;
             VersionTextBlock.Text = ConfigFileVariables.launcherVersion;
             setLauncherTheme();
             ServerFrame.Navigate(PageHandler.NewsPageREF);
@@ -405,6 +406,12 @@ namespace DrataZa
             ServerFrame.Navigate(PageHandler.SWGPageREF);
             PageHandler.SetCurrentPage(PageHandler.SWGPageREF);
             PageHandler.SWGPageREF.setButtonText();
+            // The patch check runs once, the first time the SWG page is opened.
+            if (!updateCheck)
+            {
+                updateCheck = true;
+                PageHandler.SWGPageREF.updateCheck();
+            }
             SWGButton.BorderBrush     = new SolidColorBrush(Color.FromArgb(255, 255, 0, 0));
             WoWButton.BorderBrush     = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
         }

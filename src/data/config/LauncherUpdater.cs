@@ -33,7 +33,7 @@ namespace DrataZa.data.config
                 UpdateEntry latest = updates.Last();
 
                 ConfigManager.LoadConfig();
-                Version currentVersion = new Version(ConfigFileVariables.launchPadVersion);
+                Version currentVersion = new Version(ConfigFileVariables.launcherVersion);
                 Version latestVersion = new Version(latest.Version);
 
                 if (latestVersion > currentVersion)
@@ -42,7 +42,7 @@ namespace DrataZa.data.config
 
                     if (success)
                     {
-                        ConfigFileVariables.launchPadVersion = latest.Version;
+                        ConfigFileVariables.launcherVersion = latest.Version;
                         ConfigManager.SaveConfig();
                         return latest; // success
                     }
@@ -100,6 +100,7 @@ namespace DrataZa.data.config
                     using Stream stream = await client.GetStreamAsync(updateUrl);
                     using FileStream file = new FileStream(tempZipPath, FileMode.Create);
                     await stream.CopyToAsync(file);
+                    file.Close(); // written out and released before the copy below reads it
 
                     File.Copy(tempZipPath, zipCopy, true);
                     if (Directory.Exists(extractPath)) Directory.Delete(extractPath, true);
@@ -132,6 +133,7 @@ namespace DrataZa.data.config
             using Stream stream = await client.GetStreamAsync(updateUrl);
             using FileStream file = new FileStream(tempPath, FileMode.Create);
             await stream.CopyToAsync(file);
+            file.Close(); // written out and released before the copy below reads it
 
             string zipCopy = Path.Combine(Path.GetTempPath(), "launcher_update_copy.zip");
             File.Copy(tempPath, zipCopy, true);
