@@ -249,6 +249,7 @@ public partial class SWGServerPage : Page
         if (patchUpdatePending && SWGDirSet && ConfigFileVariables.SWGInstalled)
         {
             patchUpdatePending = false;
+            StartPatchUpdate();
         }
         else if (SWGDirSet && ConfigFileVariables.SWGInstalled)
         {
