@@ -35,9 +35,10 @@ namespace DrataZa.data.swg
             return changed.Count > 0;
         }
 
+        // A patch downloads the same files that a check and update does.
         public static Task RunPatchUpdate(IProgress<DownloadItem> progress, DownloadItem item)
         {
-            return UpdateFiles(ManifestUrl, ConfigFileVariables.SWGInstallDirectory, progress);
+            return CheckAndUpdateFiles(progress, item);
         }
 
         /// <summary>
