@@ -144,7 +144,7 @@ namespace DrataZa.pages.launcher
         }
         private void CommitItem_Click(object sender, RoutedEventArgs e)
         {
-            if (sender is System.Windows.Forms.Button btn && btn.CommandParameter is string url)
+            if (sender is System.Windows.Controls.Button btn && btn.CommandParameter is string url)
             {
                 try
                 {

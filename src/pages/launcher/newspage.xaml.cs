@@ -38,10 +38,20 @@ namespace DrataZa.pages.launcher
             PatchWebView.CoreWebView2.SetVirtualHostNameToFolderMapping(
         "app", ".", Microsoft.Web.WebView2.Core.CoreWebView2HostResourceAccessKind.Allow);
             string markdownUrl = "https://raw.githubusercontent.com/sample-org/release-notes/refs/heads/main/README.md";
-            using System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
+            string markdown;
+            try
+            {
+                using System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
 
-            // The release notes are downloaded again on every load.
-            string markdown = await httpClient.GetStringAsync(markdownUrl);
+                // The release notes are downloaded again on every load.
+                markdown = await httpClient.GetStringAsync(markdownUrl);
+            }
+            catch (Exception ex)
+            {
+                // Loaded is async void, so a failed download is shown here rather than rethrown.
+                MessageBox.Show("Failed to load news: " + ex.Message);
+                return;
+            }
             string htmlBody = Markdig.Markdown.ToHtml(markdown);
 
             // Braces are doubled because this is an interpolated string. The transparent body lets
