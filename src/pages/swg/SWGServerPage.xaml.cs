@@ -20,6 +20,8 @@ public partial class SWGServerPage : Page
     // Fields
     private SWGPageViewModel _viewModel;
     private bool patchUpdatePending = false;
+    // The brushes set last by setSWGPlayButton, shown by the hover handlers added once below.
+    private ImageBrush? playButtonBrush, playButtonHoverBrush;
 
     // Configuration
     public bool SWGInstalled = ConfigFileVariables.SWGInstalled;
@@ -29,6 +31,8 @@ public partial class SWGServerPage : Page
     public SWGServerPage()
     {
         InitializeComponent();
+        PlayInstallUpdate.MouseEnter += (s, e) => PlayInstallUpdate.Background = playButtonHoverBrush;
+        PlayInstallUpdate.MouseLeave += (s, e) => PlayInstallUpdate.Background = playButtonBrush;
         // Registers this instance so other pages can call back into it, for example when the
         // settings buttons are toggled.
         PageHandler.SWGPageREF = this;
@@ -128,7 +132,7 @@ public partial class SWGServerPage : Page
                 setButtonText();
             }
         }
-        setButtonText();
+        setSWGPlayButton(setButtonText());
         ConfigManager.SaveConfig();
     }
 
@@ -187,7 +191,7 @@ public partial class SWGServerPage : Page
 
         bool patchRequired = await ManifestManager.CheckPatchRequired(progress);
 
-        if (patchRequired && SWGInstalled)
+        if (patchRequired && ConfigFileVariables.SWGInstalled)
         {
             patchUpdatePending = true;
             enableButtons(true);
@@ -208,7 +212,7 @@ public partial class SWGServerPage : Page
             DownloadHandler.ItemREF.BytesRemaining = item.BytesRemaining;
         });
         bool patchRequired = await ManifestManager.CheckPatchRequired(progress);
-        if (patchRequired && SWGInstalled)
+        if (patchRequired && ConfigFileVariables.SWGInstalled)
         {
             patchUpdatePending = true;
             enableButtons(true);
@@ -292,7 +296,7 @@ public partial class SWGServerPage : Page
             {
                 System.Windows.MessageBox.Show("Game executable not found!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 ConfigFileVariables.SWGInstalled = false;
-                setButtonText();
+                setSWGPlayButton(setButtonText());
             }
         }
         else if(SWGDirSet && !ConfigFileVariables.SWGInstalled)
@@ -381,8 +385,8 @@ public partial class SWGServerPage : Page
                     AlignmentY = AlignmentY.Center
                 };
 
-                PlayInstallUpdate.MouseEnter += (s, e) => PlayInstallUpdate.Background = hoverBrush;
-                PlayInstallUpdate.MouseLeave += (s, e) => PlayInstallUpdate.Background = imageBrush;
+                playButtonHoverBrush = hoverBrush;
+                playButtonBrush = imageBrush;
             }
             else
             {
@@ -404,8 +408,8 @@ public partial class SWGServerPage : Page
                     AlignmentY = AlignmentY.Center
                 };
 
-                PlayInstallUpdate.MouseEnter += (s, e) => PlayInstallUpdate.Background = hoverBrush;
-                PlayInstallUpdate.MouseLeave += (s, e) => PlayInstallUpdate.Background = imageBrush;
+                playButtonHoverBrush = hoverBrush;
+                playButtonBrush = imageBrush;
             }
         }
         catch (Exception ex)
@@ -440,8 +444,18 @@ public partial class SWGServerPage : Page
 
         string markdownUrl = "https://patchnotes.example/swg/README.md";
 
-        using var http = new HttpClient();
-        string markdown = await http.GetStringAsync(markdownUrl);
+        string markdown;
+        try
+        {
+            using var http = new HttpClient();
+            markdown = await http.GetStringAsync(markdownUrl);
+        }
+        catch (Exception ex)
+        {
+            // Loaded is async void, so a failed download is shown here rather than rethrown.
+            System.Windows.MessageBox.Show($"Failed to load patch notes: {ex.Message}");
+            return;
+        }
 
         string htmlBody = Markdown.ToHtml(markdown);
 

@@ -21,6 +21,9 @@ namespace DrataZa.pages.swg
     /// </summary>
     public partial class SWGSettingsPage : Page
     {
+        // The normal and hover brushes set last on each button by applyButtonImages.
+        private static readonly Dictionary<Button, (ImageBrush Normal, ImageBrush Hover)> buttonBrushes = new();
+
         /// <summary>
         /// Calling onLoad here makes the configured directory visible as soon as the page is
         /// created.
@@ -85,14 +88,18 @@ namespace DrataZa.pages.swg
             string normalImage = button.IsEnabled ? imageOne : imageOne + "-grey";
             string hoverImage = button.IsEnabled ? imageOne + "-hover" : imageOne + "-grey";
 
-            // Both brushes are built once and captured by the handlers, so MouseLeave restores
-            // exactly the normal brush set here.
+            // The hover handlers are added once per button and show the brushes set last, so
+            // MouseLeave restores exactly the normal brush set here.
             ImageBrush brush = createButtonBrush(normalImage);
             button.Background = brush;
 
             ImageBrush hoverBrush = createButtonBrush(hoverImage);
-            button.MouseEnter += (s, e) => button.Background = hoverBrush;
-            button.MouseLeave += (s, e) => button.Background = brush;
+            if (!buttonBrushes.ContainsKey(button))
+            {
+                button.MouseEnter += (s, e) => button.Background = buttonBrushes[button].Hover;
+                button.MouseLeave += (s, e) => button.Background = buttonBrushes[button].Normal;
+            }
+            buttonBrushes[button] = (brush, hoverBrush);
         }
 
         //
@@ -206,7 +213,7 @@ namespace DrataZa.pages.swg
             if (File.Exists(exePath))
             {
                 // Create the process
-                var process = new Process
+                using var process = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
