@@ -22,10 +22,17 @@ namespace DrataZa.pages.wotlk
     public partial class WoWSettingsPage : Page
     {
         private WotlkPageViewModel _viewModel;
+        // The brushes set last on each button, shown by the hover handlers added once below; a
+        // button whose images were never set keeps its background.
+        private ImageBrush? verifyFilesBrush, verifyFilesHoverBrush, changeDirectoryBrush, changeDirectoryHoverBrush;
 
         public WoWSettingsPage()
         {
             InitializeComponent();
+            VerifyFilesButton.MouseEnter += (s, e) => VerifyFilesButton.Background = verifyFilesHoverBrush ?? VerifyFilesButton.Background;
+            VerifyFilesButton.MouseLeave += (s, e) => VerifyFilesButton.Background = verifyFilesBrush ?? VerifyFilesButton.Background;
+            ChangeDirectoryButton.MouseEnter += (s, e) => ChangeDirectoryButton.Background = changeDirectoryHoverBrush ?? ChangeDirectoryButton.Background;
+            ChangeDirectoryButton.MouseLeave += (s, e) => ChangeDirectoryButton.Background = changeDirectoryBrush ?? ChangeDirectoryButton.Background;
 
             // Registers this instance so other pages can reach it through PageHandler. A later
             // construction replaces the reference.
@@ -76,9 +83,9 @@ namespace DrataZa.pages.wotlk
                         AlignmentY = AlignmentY.Center
                     };
 
-                    // Hover events for the button images
-                    VerifyFilesButton.MouseEnter += (s, e) => VerifyFilesButton.Background = hoverBrush;
-                    VerifyFilesButton.MouseLeave += (s, e) => VerifyFilesButton.Background = brush;
+                    // Brushes for the hover events added once in the constructor
+                    verifyFilesHoverBrush = hoverBrush;
+                    verifyFilesBrush = brush;
                 }
                 else
                 {
@@ -101,9 +108,9 @@ namespace DrataZa.pages.wotlk
                         AlignmentY = AlignmentY.Center
                     };
 
-                    // Hover events for the button images
-                    VerifyFilesButton.MouseEnter += (s, e) => VerifyFilesButton.Background = hoverBrush;
-                    VerifyFilesButton.MouseLeave += (s, e) => VerifyFilesButton.Background = brush;
+                    // Brushes for the hover events added once in the constructor
+                    verifyFilesHoverBrush = hoverBrush;
+                    verifyFilesBrush = brush;
                 }
             }
             catch (Exception ex)
@@ -140,9 +147,9 @@ namespace DrataZa.pages.wotlk
                         AlignmentY = AlignmentY.Center
                     };
 
-                    // Hover events for the button images
-                    ChangeDirectoryButton.MouseEnter += (s, e) => ChangeDirectoryButton.Background = hoverBrush;
-                    ChangeDirectoryButton.MouseLeave += (s, e) => ChangeDirectoryButton.Background = brush;
+                    // Brushes for the hover events added once in the constructor
+                    changeDirectoryHoverBrush = hoverBrush;
+                    changeDirectoryBrush = brush;
                 }
                 else
                 {
@@ -165,9 +172,9 @@ namespace DrataZa.pages.wotlk
                         AlignmentY = AlignmentY.Center
                     };
 
-                    // Hover events for the button images
-                    ChangeDirectoryButton.MouseEnter += (s, e) => ChangeDirectoryButton.Background = hoverBrush;
-                    ChangeDirectoryButton.MouseLeave += (s, e) => ChangeDirectoryButton.Background = brush;
+                    // Brushes for the hover events added once in the constructor
+                    changeDirectoryHoverBrush = hoverBrush;
+                    changeDirectoryBrush = brush;
                 }
             }
             catch (Exception ex)

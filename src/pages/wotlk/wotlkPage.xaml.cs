@@ -19,6 +19,8 @@ public partial class wotlkPage : Page
 
     // Fields
     private WotlkPageViewModel _viewModel;
+    // The brushes set last by setPlayButton, shown by the hover handlers added once below.
+    private ImageBrush? playButtonBrush, playButtonHoverBrush;
 
     // Configuration
     public bool WoWDirSet = false;
@@ -27,6 +29,8 @@ public partial class wotlkPage : Page
     public wotlkPage()
     {
         InitializeComponent();
+        PlayButton.MouseEnter += (s, e) => PlayButton.Background = playButtonHoverBrush;
+        PlayButton.MouseLeave += (s, e) => PlayButton.Background = playButtonBrush;
         // Registers this instance so the settings page and the main window can call back into it.
         PageHandler.WotLKPageREF = this;
         WoWDirSet = !String.IsNullOrWhiteSpace(ConfigFileVariables.WoWInstallDirectory);
@@ -148,8 +152,8 @@ public partial class wotlkPage : Page
             ImageBrush hoverBrush = createButtonBrush(PlayButton.IsEnabled ? imageOne + "-hover" : imageOne + "-grey");
 
             PlayButton.Background = brush;
-            PlayButton.MouseEnter += (s, e) => PlayButton.Background = hoverBrush;
-            PlayButton.MouseLeave += (s, e) => PlayButton.Background = brush;
+            playButtonHoverBrush = hoverBrush;
+            playButtonBrush = brush;
         }
         catch (Exception ex)
         {
